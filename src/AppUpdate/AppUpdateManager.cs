@@ -34,9 +34,9 @@ namespace USB2Cloud.AppUpdate
 
         public const string U2C_Launcher_exe_fileName = @"USB-to-Cloud.exe";
 
-        public const string BIN_BIN_Folder = @"\BIN\BIN";
-        public const string BIN_Folder = @"\BIN";
-        public const string FolderOnDriveToSetHiddenAfterUpdate = @"\BIN"; // Set hidden attribute to BIN folder after (after update BIN and all subfolders are hidden)
+        public const string BIN_BIN_Folder = @"BIN\BIN";
+        public const string BIN_Folder = @"BIN";
+        public const string FolderOnDriveToSetHiddenAfterUpdate = @"BIN"; // Set hidden attribute to BIN folder after (after update BIN and all subfolders are hidden)
 
         public const string RunFromSecureDriveParameter = "/SecureDrive";
 

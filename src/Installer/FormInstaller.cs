@@ -319,9 +319,10 @@ namespace USB2Cloud.Installer
         }
 
         /// <summary>
-        /// AppUpdate keeps other files and runs a silent app update. DriveReset removes all files
-        /// and folders and runs a silent drive reset. Any other action removes all files with no
-        /// silent action. The form passes itself to receive the callbacks.
+        /// AppUpdate removes only the app's own files (BIN\BIN and the launcher), keeping the rest,
+        /// and has the app notify that it was updated. DriveReset formats the drive and has the app
+        /// notify that the reset is complete. Any other action removes the whole BIN folder, with
+        /// the default notification. The form passes itself to receive the callbacks.
         /// </summary>
         private void RunInstall(string driveName)
         {
@@ -330,15 +331,15 @@ namespace USB2Cloud.Installer
             _appUpdateManager
                 .CallUpdateAsync(driveRootPath, true, AppUpdateManager.InstallationType.FullWoDotNet,
                                  LaunchingAction == InstallerLaunchingAction.AppUpdate ?
-                                    AppUpdateManager.RemoveBeforeUpdating.PreserveEverythingElse :
+                                    AppUpdateManager.RemoveBeforeUpdating.OnlyNetAppFiles :
                                     LaunchingAction == InstallerLaunchingAction.DriveReset ?
-                                        AppUpdateManager.RemoveBeforeUpdating.AllFilesAndAllFolders :
-                                        AppUpdateManager.RemoveBeforeUpdating.AllFiles
+                                        AppUpdateManager.RemoveBeforeUpdating.FormatDrive :
+                                        AppUpdateManager.RemoveBeforeUpdating.EntireBINFolder
                                  , LaunchingAction == InstallerLaunchingAction.AppUpdate ?
-                                    AppUpdateManager.SilentNetAppUpdateType.SilentAppUpdate :
+                                    AppUpdateManager.SilentNetAppUpdateType.NotifyAppUpdated :
                                     LaunchingAction == InstallerLaunchingAction.DriveReset ?
-                                        AppUpdateManager.SilentNetAppUpdateType.SilentDriveReset :
-                                        AppUpdateManager.SilentNetAppUpdateType.NoSilentAction
+                                        AppUpdateManager.SilentNetAppUpdateType.NotifyDriveResetCompleted :
+                                        AppUpdateManager.SilentNetAppUpdateType.DefaultNotification
                                 , this);
         }
 
@@ -352,10 +353,10 @@ namespace USB2Cloud.Installer
             List<string> installerArgsToPass = new List<string>();
             installerArgsToPass
                 .AddRange(USB2CloudFromDriveHelper.GetU2CFromDriveCommandLineArgsForAction(
-                        LaunchingAction == InstallerLaunchingAction.AppUpdate ? AppUpdateManager.SilentNetAppUpdateType.SilentAppUpdate :
+                        LaunchingAction == InstallerLaunchingAction.AppUpdate ? AppUpdateManager.SilentNetAppUpdateType.NotifyAppUpdated :
                                     LaunchingAction == InstallerLaunchingAction.DriveReset ?
-                                        AppUpdateManager.SilentNetAppUpdateType.SilentDriveReset :
-                                        AppUpdateManager.SilentNetAppUpdateType.NoSilentAction));
+                                        AppUpdateManager.SilentNetAppUpdateType.NotifyDriveResetCompleted :
+                                        AppUpdateManager.SilentNetAppUpdateType.DefaultNotification));
             if (_bRunFromSecureDrive)
             {
                 installerArgsToPass.Add(RunFromSecureDriveParameter);

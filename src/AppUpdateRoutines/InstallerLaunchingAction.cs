@@ -1,0 +1,10 @@
+namespace USB2Cloud.AppUpdateRoutines
+{
+    public enum InstallerLaunchingAction
+    {
+        FirstTimeInstall,
+        AppUpdate,
+        DriveReset,
+        Launch
+    }
+}
