@@ -45,7 +45,7 @@ namespace USB2Cloud.Tests
 
                 Assert.Equal(ExternalLauncherCore.Result.USBtoCloudStarted, ExternalLauncherCore.Run('L', InstallerLaunchingAction.Launch, Log));
 
-                var line = drive.WaitForStandInLog(AppUpdateManager.U2C_Launcher_exe_fileName).Single().Split('|');
+                var line = StandIn.WaitForLog(Path.Combine(drive.RootPath, AppUpdateManager.U2C_Launcher_exe_fileName)).Single().Split('|');
                 Assert.Equal(Path.GetFullPath(drive.RootPath).TrimEnd('/'), line[1]);
                 Assert.Equal(ExternalLauncherCore.SecureDriveParameter, line[2]);
             }

@@ -32,24 +32,30 @@ namespace USB2Cloud.Tests
         {
             string path = Path.Combine(RootPath, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StandInApp.exe"), path, true);
+            File.Copy(StandIn.ExePath, path, true);
             return path;
-        }
-
-        /// <summary>
-        /// The lines the stand-in app logged when started as that file, waiting for them to come.
-        /// </summary>
-        public string[] WaitForStandInLog(string relativePath, int lines = 1)
-        {
-            string log = Path.ChangeExtension(Path.Combine(RootPath, relativePath), ".log");
-            for (int i = 0; i < 150 && (!File.Exists(log) || File.ReadAllLines(log).Length < lines); i++)
-                Thread.Sleep(100);
-            return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
         }
 
         public void Dispose()
         {
             try { Directory.Delete(RootPath, true); } catch (IOException) { }
+        }
+    }
+
+    public static class StandIn
+    {
+        public static readonly string ExePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StandInApp.exe");
+
+        /// <summary>
+        /// The lines the stand-in app logged when started as that file, waiting for them to come.
+        /// </summary>
+        public static string[] WaitForLog(string exePath)
+        {
+            string log = Path.ChangeExtension(exePath, ".log");
+            for (int i = 0; i < 150 && !File.Exists(log); i++)
+                Thread.Sleep(100);
+            Thread.Sleep(100);
+            return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
         }
     }
 

@@ -86,10 +86,16 @@ namespace USB2Cloud.AppUpdate
         const int fileRemovingTrySleepMS = 500;
         const int fileRemovingTriesCount = 6;
 
+        // The program's .config may point the update folder elsewhere; the constant is the default.
+        static string GetAppInstallationFolderUrl()
+        {
+            return ConfigurationManager.AppSettings["AppInstallationFolderUrl"] ?? AppInstallationFolderUrl;
+        }
+
         string GetCurrentVersionXmlFileUrl()
         {
             string cacheAvoidingParameter = "t=" + DateTime.Now.Ticks.ToString();
-            return AppInstallationFolderUrl + AppCurrentVersionXmlFileName + "?" + cacheAvoidingParameter;
+            return GetAppInstallationFolderUrl() + AppCurrentVersionXmlFileName + "?" + cacheAvoidingParameter;
         }
 
         public Version GetThisAppVersion()
@@ -186,7 +192,7 @@ namespace USB2Cloud.AppUpdate
 
         static string GetCurrentVersionInstallationFileUrl(string installationFileName)
         {
-            return AppInstallationFolderUrl + installationFileName;
+            return GetAppInstallationFolderUrl() + installationFileName;
         }
 
         void installation_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)

@@ -13,7 +13,8 @@ namespace USB2Cloud.AppUpdateRoutines
         public const string NotifyDriveResetCompletedArg = "/DriveResetCompleted";
 
         /// <summary>
-        /// Starts the program with the arguments, each quoted; false when it cannot be started.
+        /// Starts the program with the arguments, quoting those that hold a space; false when it
+        /// cannot be started.
         /// </summary>
         public static bool StartApp(string path, string[] args, bool useShellExecute)
         {
@@ -24,7 +25,7 @@ namespace USB2Cloud.AppUpdateRoutines
         {
             try
             {
-                var psi = new ProcessStartInfo(path, string.Join(" ", args.Select(a => "\"" + a + "\"")));
+                var psi = new ProcessStartInfo(path, string.Join(" ", args.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a)));
                 psi.UseShellExecute = useShellExecute;
                 if (workingDirectory != null)
                     psi.WorkingDirectory = workingDirectory;
