@@ -114,3 +114,47 @@ namespace USB2Cloud.Tests
         }
     }
 }
+
+namespace USB2Cloud.Tests
+{
+    using System.Collections.Concurrent;
+    using System.Globalization;
+    using USB2Cloud.AppUpdateRoutines;
+    using USB2Cloud.Utils;
+
+    public class ListLogger : ILog
+    {
+        public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+        public void Log(string message) { Lines.Enqueue(message); }
+        public void Log(string format, params object[] args) { Lines.Enqueue(string.Format(format, args)); }
+        public void Log(Exception ex) { Lines.Enqueue(ex.ToString()); }
+    }
+
+    /// <summary>
+    /// What the calling app hands the update manager: a form that takes its callbacks, a tray and
+    /// a way to end. Each records what it was told.
+    /// </summary>
+    public class RecordingCaller : IAppUpdateCheckingForm, IAppUpdateCallingForm, IAppTrayNotifier, IAppExitFunctionality
+    {
+        public readonly BlockingCollection<string> Calls = new BlockingCollection<string>();
+
+        public object Invoke(Delegate method, params object[] args) { return method.DynamicInvoke(args); }
+        public CultureInfo LanguageCultureInfo => CultureInfo.InvariantCulture;
+        public void UpdateCheckStarted() { Calls.Add("UpdateCheckStarted"); }
+        public void UpdateCheckCompleted(bool newerVersionAvailable) { Calls.Add("UpdateCheckCompleted " + newerVersionAvailable); }
+        public void AppUpdateStarted() { Calls.Add("AppUpdateStarted"); }
+        public void AppUpdateStatusMessage(string statusMessage) { }
+        public void AppUpdateProgress(int progress) { }
+        public void AppUpdateNotCompleted(string message) { Calls.Add("AppUpdateNotCompleted " + message); }
+        public void AppUpdateCompleted() { Calls.Add("AppUpdateCompleted"); }
+        public void ShowGeneralNotification(string message, bool isError) { Calls.Add("Notification " + message); }
+        public void ShowGeneralNotificationLongerTimeout(string message, bool isError) { Calls.Add("Notification " + message); }
+        public void AppExit() { Calls.Add("AppExit"); }
+
+        public string Next()
+        {
+            string call;
+            return Calls.TryTake(out call, 30000) ? call : "(nothing within 30 s)";
+        }
+    }
+}

@@ -301,6 +301,9 @@ namespace USB2Cloud.AppUpdate
                 using (Process process = Process.Start(processInfo))
                 {
                     process.WaitForExit();
+                    // xcopy reports a missing source or a failed copy by its exit code
+                    if (process.ExitCode != 0)
+                        return false;
                 }
             }
             catch (Exception exceptionMessage)

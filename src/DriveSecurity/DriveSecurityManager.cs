@@ -20,7 +20,7 @@ namespace USB2Cloud.DriveSecurity
 
         public static string GetExePath(string driveRootPath)
         {
-            return Path.Combine(driveRootPath, AppUpdateManager.BIN_Folder, DriveSecurityExeFileName);
+            return Path.GetFullPath(Path.Combine(driveRootPath, AppUpdateManager.BIN_Folder, DriveSecurityExeFileName));
         }
 
         /// <summary>

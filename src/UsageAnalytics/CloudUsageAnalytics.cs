@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -142,7 +143,9 @@ namespace USB2Cloud.UsageAnalytics
         private string GetPostUrlByCloud(CloudType cloudType)
         {
             var cloudTitle = GetCloudTypeTitleForUrl(cloudType);
-            var result = CloudUsagePostUrlTemplate.Replace("{CloudType}", cloudTitle);
+            // The program's .config may point the reports elsewhere; the constant is the default.
+            var urlTemplate = ConfigurationManager.AppSettings["CloudUsagePostUrlTemplate"] ?? CloudUsagePostUrlTemplate;
+            var result = urlTemplate.Replace("{CloudType}", cloudTitle);
             return result;
         }
 

@@ -6,6 +6,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Trackerbird.Tracker
 {
@@ -63,7 +64,7 @@ namespace Trackerbird.Tracker
             {
                 if (FilePath == null)
                     return GenericReturn.PathNotSet;
-                File.AppendAllText(Path.Combine(FilePath, "events.log"), call + "|" + string.Join("|", fields) + Environment.NewLine);
+                File.AppendAllText(Path.Combine(FilePath, "events.log"), string.Join("|", new object[] { call }.Concat(fields)) + Environment.NewLine);
                 return GenericReturn.OK;
             }
         }

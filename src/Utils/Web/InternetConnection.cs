@@ -5,6 +5,7 @@
  * afterwards.
  */
 using System;
+using System.Configuration;
 using USB2Cloud.Utils.Logging;
 
 namespace USB2Cloud.Utils.Web
@@ -20,7 +21,7 @@ namespace USB2Cloud.Utils.Web
                 // Only opening the stream matters; nothing is read from it, and both the stream
                 // and the client are disposed before true is returned.
                 using (var client = new WebClient())
-                using (client.OpenRead("http://www.google.com"))
+                using (client.OpenRead(ConfigurationManager.AppSettings["InternetConnectionCheckUrl"] ?? "http://www.google.com"))
                 {
                     return true;
                 }
