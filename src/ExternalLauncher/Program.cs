@@ -20,8 +20,6 @@ namespace USB2Cloud.ExternalLauncher
         {
             var log = new TextFileLogger(Path.Combine(Path.GetTempPath(), string.Format("U2CLauncher{0}.log", DateTimeOffset.Now.ToString(@"yyyy_MM_dd_HH_mm_ss"))));
             LogManager.Logger = log;
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
 
             var args = Environment.GetCommandLineArgs();
             char presetDriveLetter = '\0';

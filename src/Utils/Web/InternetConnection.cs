@@ -1,5 +1,6 @@
 /*
- * Opens a read stream to a fixed public web address to decide whether the internet can be reached;
+ * Opens a read stream to a public web address (the InternetConnectionCheckUrl setting, else a fixed
+ * one) to decide whether the internet can be reached;
  * any exception gives false. Before returning false, it logs the exception. For a WebException it
  * also logs the status and any response details the server sent, so the failure can be diagnosed
  * afterwards.
