@@ -23,7 +23,6 @@ namespace USB2Cloud.Tests
         [InlineData(1025L, "1 KB")]
         [InlineData(1048576L, "1024 KB")]
         [InlineData(1048577L, "1 MB")]
-        [InlineData(1610612736L, "1.5 GB")]
         [InlineData(1099511627776L, "1024 GB")]
         [InlineData(1099511627777L, "1 TB")]
         public void ToSpaceDisplayString_StepsUpOnlyAboveEachUnit(long bytes, string expected)

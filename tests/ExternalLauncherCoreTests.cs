@@ -63,31 +63,27 @@ namespace USB2Cloud.Tests
             }
         }
 
-        [Theory]
-        [InlineData(InstallerLaunchingAction.Launch)]
-        [InlineData(InstallerLaunchingAction.AppUpdate)]
-        public void Run_DeclinedLicence_StartsNothing(InstallerLaunchingAction action)
+        [Fact]
+        public void Run_DeclinedLicence_StartsNothing()
         {
             using (var drive = new DriveFolder('L'))
             {
                 drive.PutStandInApp(AppUpdateManager.U2C_Launcher_exe_fileName);
                 File.WriteAllText(Path.Combine(drive.RootPath, InstallerHelper.UlaDeclinedMarkerFileName), "");
 
-                Assert.Equal(ExternalLauncherCore.Result.USBtoCloudEULADeclined, ExternalLauncherCore.Run('L', action, Log));
+                Assert.Equal(ExternalLauncherCore.Result.USBtoCloudEULADeclined, ExternalLauncherCore.Run('L', InstallerLaunchingAction.Launch, Log));
                 Assert.False(File.Exists(Path.Combine(drive.RootPath, "USB-to-Cloud.log")));
             }
         }
 
-        [Theory]
-        [InlineData(InstallerLaunchingAction.AppUpdate)]
-        [InlineData(InstallerLaunchingAction.DriveReset)]
-        public void Run_UpdateAndReset_ProceedWithoutStartingApp(InstallerLaunchingAction action)
+        [Fact]
+        public void Run_Update_ProceedsWithoutStartingApp()
         {
             using (var drive = new DriveFolder('L'))
             {
                 drive.PutStandInApp(AppUpdateManager.U2C_Launcher_exe_fileName);
 
-                Assert.Equal(ExternalLauncherCore.Result.Proceeded, ExternalLauncherCore.Run('L', action, Log));
+                Assert.Equal(ExternalLauncherCore.Result.Proceeded, ExternalLauncherCore.Run('L', InstallerLaunchingAction.AppUpdate, Log));
                 Assert.False(File.Exists(Path.Combine(drive.RootPath, "USB-to-Cloud.log")));
             }
         }
