@@ -1,4 +1,5 @@
 using System.IO;
+using USB2Cloud.ExternalLauncher;
 
 namespace USB2Cloud.AppUpdateRoutines
 {
@@ -11,8 +12,7 @@ namespace USB2Cloud.AppUpdateRoutines
 
         public static bool CheckIfUlaDeclinedEarlier(char driveLetter)
         {
-            string driveRootPath = driveLetter.ToString() + Path.VolumeSeparatorChar + Path.DirectorySeparatorChar;
-            return File.Exists(Path.Combine(driveRootPath, UlaDeclinedMarkerFileName));
+            return File.Exists(ExternalLauncherCore.GetFullPath(driveLetter, UlaDeclinedMarkerFileName));
         }
     }
 }
