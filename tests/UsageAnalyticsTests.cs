@@ -32,7 +32,11 @@ namespace USB2Cloud.Tests
 
         static string[] Events()
         {
-            return File.Exists(EventsLog) ? File.ReadAllLines(EventsLog) : new string[0];
+            if (!File.Exists(EventsLog))
+                return new string[0];
+            // Shared for writing, so that the tracker's IP thread can append while a test looks.
+            using (var reader = new StreamReader(new FileStream(EventsLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         [Fact]
