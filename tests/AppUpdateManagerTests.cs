@@ -58,9 +58,10 @@ namespace USB2Cloud.Tests
         [InlineData("0.0.1.0", true, false)]
         [InlineData("9.0.0.0", false, true)]
         [InlineData("0.0.1.0", false, false)]
+        [InlineData(null, true, false)]
         public void UpdateCheck_WithoutForm_NotifiesTheTray(string servedVersion, bool notifyResult, bool newer)
         {
-            using (ServeVersion(servedVersion))
+            using (servedVersion != null ? ServeVersion(servedVersion) : null)
             {
                 var manager = NewManager();
                 if (notifyResult)
@@ -70,8 +71,49 @@ namespace USB2Cloud.Tests
             }
 
             var expected = newer ? new[] { "Notification " + Resource.UpdateIsAvailableDisplayText } :
-                           notifyResult ? new[] { "Notification " + Resource.YourVersionIsCurrentDisplayText } : new string[0];
+                           !notifyResult ? new string[0] :
+                           servedVersion == null ? new[] { "Notification " + Resource.CouldNotCheckForUpdatesDisplayText } :
+                           new[] { "Notification " + Resource.YourVersionIsCurrentDisplayText };
             Assert.Equal(expected, _caller.Calls.ToArray());
+        }
+
+        void CallUpdate(AppUpdateManager manager, DriveFolder drive)
+        {
+            manager.CallUpdateAsync(drive.RootPath, false, AppUpdateManager.InstallationType.FullWoDotNet, AppUpdateManager.RemoveBeforeUpdating.OnlyNetAppFiles,
+                                    AppUpdateManager.SilentNetAppUpdateType.DefaultNotification, _caller);
+            Assert.Equal("AppUpdateStarted", _caller.Next());
+        }
+
+        [Fact]
+        public void Update_WithoutNewerVersion_SaysCurrentEachTimeAndInstallsNothing()
+        {
+            using (var drive = new DriveFolder('X'))
+            using (var server = new LocalServer())
+            {
+                InstallerJobTests.ServeInstallation(server, version: "0.0.1.0");
+                var manager = NewManager();
+                for (int i = 0; i < 2; i++)
+                {
+                    CallUpdate(manager, drive);
+                    Assert.Equal("AppUpdateNotCompleted " + Resource.YourVersionIsCurrentDisplayText, _caller.Next());
+                }
+                Assert.False(File.Exists(Path.Combine(drive.RootPath, AppUpdateManager.U2C_Launcher_exe_fileName)));
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Update_WhenVersionInfoOrInstallationCannotBeDownloaded_SaysSo(bool serverUp)
+        {
+            using (var drive = new DriveFolder('X'))
+            using (var server = serverUp ? new LocalServer() : null)
+            {
+                if (server != null)
+                    InstallerJobTests.ServeInstallation(server, withZip: false);
+                CallUpdate(NewManager(), drive);
+                Assert.Equal("AppUpdateNotCompleted " + Resource.CouldNotDownloadInstallationDisplayText, _caller.Next());
+            }
         }
 
         static void PutStubsOnPath()

@@ -32,10 +32,10 @@ namespace USB2Cloud.Tests
         /// <summary>
         /// The update folder: version info naming the zip, and the zip laid out as a drive root.
         /// </summary>
-        internal static void ServeInstallation(LocalServer server, bool withZip = true)
+        internal static void ServeInstallation(LocalServer server, bool withZip = true, string version = "9.0.0.0")
         {
             server.Files["/update/U2CVersionInfo.xml"] = Encoding.UTF8.GetBytes(
-                "<U2CVersionInfo><CurrentVersion>9.0.0.0</CurrentVersion><InstallationFileName>light.zip</InstallationFileName>" +
+                "<U2CVersionInfo><CurrentVersion>" + version + "</CurrentVersion><InstallationFileName>light.zip</InstallationFileName>" +
                 "<InstallationDotNetInstallExcludedFileName>install.zip</InstallationDotNetInstallExcludedFileName><FullInstallationFileName>full.zip</FullInstallationFileName></U2CVersionInfo>");
             if (!withZip)
                 return;

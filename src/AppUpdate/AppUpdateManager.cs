@@ -164,7 +164,7 @@ namespace USB2Cloud.AppUpdate
                 if (_updateCheckCaller != null)
                     _updateCheckCaller.Invoke(new UpdateCheckCompleted(_updateCheckCaller.UpdateCheckCompleted), bSuccess);
                 else if(_appTrayNotifier != null)
-                    _appTrayNotifier.ShowGeneralNotificationLongerTimeout(Resource.YourVersionIsCurrentDisplayText, false);
+                    _appTrayNotifier.ShowGeneralNotificationLongerTimeout(availableVersionInfo == null ? Resource.CouldNotCheckForUpdatesDisplayText : Resource.YourVersionIsCurrentDisplayText, false);
             }
         }
 
@@ -649,7 +649,7 @@ namespace USB2Cloud.AppUpdate
                     bool bSuccess = CheckAvailableAppVersion(out availableVersionInfo);
                     _availableVersionInfo = availableVersionInfo;
 
-                    if (_skipVersionCheckDuringUpdateCall)
+                    if (_skipVersionCheckDuringUpdateCall || _availableVersionInfo == null)
                     {
                         if (_availableVersionInfo == null)
                         {
@@ -669,6 +669,7 @@ namespace USB2Cloud.AppUpdate
                     {
                         if (!bSuccess)
                         {
+                            _availableVersionInfo = null; // not newer: the next call checks again
                             if (_updateCaller != null)
                                 TryInvokeUpdateCaller(new AppUpdateNotCompleted(_updateCaller.AppUpdateNotCompleted), Resource.YourVersionIsCurrentDisplayText);
                             else if (_appTrayNotifier != null)
@@ -717,9 +718,9 @@ namespace USB2Cloud.AppUpdate
                     WriteLog("RunAppUpdate: Failed to download installation version from HTTP to App folder.");
 
                     if (_updateCaller != null)
-                        TryInvokeUpdateCaller(new AppUpdateNotCompleted(_updateCaller.AppUpdateNotCompleted), Resource.YourVersionIsCurrentDisplayText);
+                        TryInvokeUpdateCaller(new AppUpdateNotCompleted(_updateCaller.AppUpdateNotCompleted), Resource.CouldNotDownloadInstallationDisplayText);
                     else if (_appTrayNotifier != null)
-                        _appTrayNotifier.ShowGeneralNotification(Resource.YourVersionIsCurrentDisplayText, false);
+                        _appTrayNotifier.ShowGeneralNotification(Resource.CouldNotDownloadInstallationDisplayText, false);
                     result = AppUpdateResult.CouldNotDownloadAppUpdate;
                     return false;
                 }

@@ -22,6 +22,11 @@ namespace USB2Cloud.AppUpdateRoutines.Properties {
 
         internal static CultureInfo Culture { get; set; }
 
+        /// <summary>Could not check for a new version of USB-to-Cloud.</summary>
+        internal static string CouldNotCheckForUpdatesDisplayText {
+            get { return ResourceManager.GetString("CouldNotCheckForUpdatesDisplayText", Culture); }
+        }
+
         /// <summary>Could not remove the previous installation files from the drive.</summary>
         internal static string CouldNotCleanDriveFilesDisplayText {
             get { return ResourceManager.GetString("CouldNotCleanDriveFilesDisplayText", Culture); }
