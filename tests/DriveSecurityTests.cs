@@ -66,5 +66,18 @@ namespace USB2Cloud.Tests
             Assert.False(File.Exists(Path.ChangeExtension(_exe, ".log")));
             Assert.Throws<InvalidOperationException>(() => updater.RunUpdateAsync());
         }
+
+        [Fact]
+        public void Dispose_RightAfterStart_StopsTheUpdate()
+        {
+            var updater = NewUpdater();
+            updater.RunUpdateAsync();
+            updater.Dispose();
+
+            Assert.Equal("Completed", NextEvent());
+            Assert.Equal("Canceled", NextEvent());
+            Thread.Sleep(6000);
+            Assert.False(File.Exists(Path.ChangeExtension(_exe, ".log")));
+        }
     }
 }

@@ -42,7 +42,7 @@ namespace USB2Cloud.DriveSecurity
         {
             // Waiting here means the process kill and the Completed event happen before Canceled
             // is raised. Canceled is raised whether or not a running task was stopped.
-            if (_taskUpdate != null && _taskUpdate.Status == TaskStatus.Running)
+            if (_taskUpdate != null && !_taskUpdate.IsCompleted)
             {
                 _cts.Cancel();
                 _taskUpdate.Wait(); //! do wait to dispose this task propertly for garbaging after
