@@ -15,7 +15,8 @@ namespace USB2Cloud.Tests
         [Fact]
         public void CloudSpaceInfo_TellsFreeOfTotal()
         {
-            Assert.Equal("1.5 GB free of 2 GB", new CloudSpaceInfo(536870912, 2147483648).ToString());
+            // Formatted through object, as a list box or a log line takes it.
+            Assert.Equal("1.5 GB free of 2 GB", string.Format("{0}", new CloudSpaceInfo(536870912, 2147483648)));
         }
 
         [Theory]

@@ -29,7 +29,7 @@ namespace USB2Cloud.BLTypes
         /// Free space is total minus used: a total of 2147483648 with 536870912 used gives "1.5 GB
         /// free of 2 GB".
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             return string.Format("{0} free of {1}", (QuotaBytesTotal - QuotaBytesUsed).ToSpaceDisplayString(), (QuotaBytesTotal).ToSpaceDisplayString());
         }
