@@ -82,7 +82,7 @@ namespace USB2Cloud.Tests
             Assert.Contains("EventTrack|Configuration.Cloud|GoogleDrive", events);
             Assert.Contains("EventTrack|Configuration.DriveSecurity|yes", events);
             Assert.Contains("EventTrack|Configuration.Encryption|no", events);
-            Assert.Contains("EventTrackNum|Configuration.WhatToBackup|yes|2", events);
+            Assert.Contains("EventTrackNum|Configuration.WhatNotToBackup|yes|2", events);
             Assert.Contains("SetProductLanguage|en", events);
             Assert.Contains("EventTrackTxt|Drive|SerialNumber|SN1", events);
             Assert.Contains("SetCustomProperty|1|203.0.113.7", events);

@@ -86,7 +86,7 @@ namespace USB2Cloud.UsageAnalytics.Implementation
         protected const string Restore_StartedEvent = "Restore.Started";
         protected const string Restore_StartedEventToDrive = "Restore.StartedToDrive";
         protected const string Restore_CompletedEvent = "Restore.Completed";
-        protected const string Restore_CompletedEventToDrive = "Restore.Completed";
+        protected const string Restore_CompletedEventToDrive = "Restore.CompletedToDrive";
         protected const string Restore_FailedEvent = "Restore.Failed";
 
         protected const string InfoSection_Restore = "Restore";
@@ -238,11 +238,11 @@ namespace USB2Cloud.UsageAnalytics.Implementation
                 // value 3; with none, the plain value "no" is sent.
                 if (notBackupRootsOnly.Length > 0)
                 {
-                    TBApp.EventTrackNum(App_ParameterUse_WhatToBackup, GeneralValue_Yes, notBackupRootsOnly.Length);
+                    TBApp.EventTrackNum(App_ParameterUse_WhatNotToBackup, GeneralValue_Yes, notBackupRootsOnly.Length);
                 }
                 else
                 {
-                    TBApp.EventTrack(App_ParameterUse_WhatToBackup, GeneralValue_No);
+                    TBApp.EventTrack(App_ParameterUse_WhatNotToBackup, GeneralValue_No);
                 }
 
                 // The language goes into the configuration, not into an event.
@@ -697,10 +697,10 @@ namespace USB2Cloud.UsageAnalytics.Implementation
         {
             try
             {
-                // Both the provider name and the target drive type go out as values of the
-                // "Restore.Completed" category. The figures follow under "Restore." plus the
+                // The provider name goes out under "Restore.Completed" and the target drive type
+                // under "Restore.CompletedToDrive". The figures follow under "Restore." plus the
                 // provider.
-                TBApp.EventTrack(Restore_CompletedEventToDrive, cloudType.ToString());
+                TBApp.EventTrack(Restore_CompletedEvent, cloudType.ToString());
                 TBApp.EventTrack(Restore_CompletedEventToDrive, restoreTarget.ToString());
                 // Restore duration is sent in seconds as a fraction, as for backups.
                 TBApp.EventTrackNum(InfoSection_Restore + "." + cloudType, Restore_Time, restoreTime.TotalSeconds);
