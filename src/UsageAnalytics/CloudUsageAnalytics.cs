@@ -11,6 +11,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using USB2Cloud.BLTypes;
 using USB2Cloud.Utils;
@@ -73,6 +74,7 @@ namespace USB2Cloud.UsageAnalytics
         /// false after being logged, such as a list line that is not a CloudType name, a failed
         /// upload or a write error.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)] // one check-upload-append at a time
         protected bool ReportCloudUsageCore(CloudType cloudType)
         {
             if (!ReportingEnabled)

@@ -55,6 +55,7 @@ namespace USB2Cloud.Utils.Web
                             LogManager.Logger.Log(string.Format("Response.ProtocolVersion = {0}", ((ex as WebException).Response as HttpWebResponse).ProtocolVersion));
                             LogManager.Logger.Log(string.Format("Response.Server = {0}", ((ex as WebException).Response as HttpWebResponse).Server));
                         }
+                        (ex as WebException).Response.Close(); // frees the connection the answer came on
                     }
                 }
                 return false;
