@@ -14,7 +14,7 @@ namespace USB2Cloud.Tests
 {
     public class UsageAnalyticsTests : IDisposable
     {
-        // The tracker's folder under the temp path, as TrackbirdUsageAnalytics names it.
+        // The tracker's folder under the temp path, as TrackerbirdUsageAnalytics names it.
         static readonly string EventsLog = Path.Combine(Path.GetTempPath(), "28655804-100C-41CB-AA81-CABF17ED32EB" + @"\", "events.log");
 
         public UsageAnalyticsTests()

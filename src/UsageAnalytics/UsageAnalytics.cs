@@ -41,7 +41,7 @@ namespace USB2Cloud.UsageAnalytics
             // Logger must be set before this call, because the tracker keeps the value passed
             // here. The reference is stored before starting, so Instance returns this tracker even
             // when its own start step only logged a failure.
-            _usageAnalytics = new TrackbirdUsageAnalytics(Logger);
+            _usageAnalytics = new TrackerbirdUsageAnalytics(Logger);
             _usageAnalytics.StartTracking(driveManufacturer);
         }
         public static void StopTracking()

@@ -18,7 +18,7 @@ using USB2Cloud.Utils.Logging;
 
 namespace USB2Cloud.UsageAnalytics.Implementation
 {
-    public class TrackbirdUsageAnalytics : IUsageAnalytics
+    public class TrackerbirdUsageAnalytics : IUsageAnalytics
     {
         protected const string CallHomeUrl = "<TRACKERBIRD_CALLHOME_URL>";
         protected const string ProductID = "<TRACKERBIRD_PRODUCT_ID>";
@@ -26,7 +26,7 @@ namespace USB2Cloud.UsageAnalytics.Implementation
         /// Subfolder created under the temp folder for the tracker's files; the trailing separator
         /// makes the combined path name a directory.
         /// </summary>
-        protected const string TrackBirdFilesPath = "28655804-100C-41CB-AA81-CABF17ED32EB" + @"\";
+        protected const string TrackerbirdFilesPath = "28655804-100C-41CB-AA81-CABF17ED32EB" + @"\";
         protected readonly ILog _logger;
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace USB2Cloud.UsageAnalytics.Implementation
         /// </summary>
         private AppUseType? _appUseType = null;
 
-        public TrackbirdUsageAnalytics(ILog logger)
+        public TrackerbirdUsageAnalytics(ILog logger)
         {
             _logger = logger;
         }
@@ -125,7 +125,7 @@ namespace USB2Cloud.UsageAnalytics.Implementation
                         ? (basePath + Path.DirectorySeparatorChar)
                         : basePath;
 
-                var filePath = Path.Combine(trackerBasePath, TrackBirdFilesPath);
+                var filePath = Path.Combine(trackerBasePath, TrackerbirdFilesPath);
 
                 // Creates the folder and any missing parents before the tracker is pointed at it;
                 // does nothing if the folder already exists.
