@@ -112,14 +112,14 @@ namespace USB2Cloud.AppUpdate
                 return null;
             }
             string errorMessage;
-            U2CVersionInfo U2CVersionInfo = XmlHelper.GetObjectFromXml<U2CVersionInfo>(webData, out errorMessage);
-            if (U2CVersionInfo == null)
+            U2CVersionInfo versionInfo = XmlHelper.GetObjectFromXml<U2CVersionInfo>(webData, out errorMessage);
+            if (versionInfo == null)
             {
                 updateCheckMessage = string.Format("Could not parse available version info: {0}", errorMessage);
                 return null;
             }
             updateCheckMessage = "";
-            return U2CVersionInfo;
+            return versionInfo;
         }
 
         bool CheckAvailableAppVersion(out U2CVersionInfo versionInfo)
@@ -268,11 +268,11 @@ namespace USB2Cloud.AppUpdate
                         }
                     }
                 }
-                catch (WebException exceptionMessage)
+                catch (WebException ex)
                 {
-                    if (exceptionMessage.Response is HttpWebResponse)
+                    if (ex.Response is HttpWebResponse)
                     {
-                        HttpStatusCode statusCode = ((HttpWebResponse)exceptionMessage.Response).StatusCode;
+                        HttpStatusCode statusCode = ((HttpWebResponse)ex.Response).StatusCode;
 
                         return false;
                     }
@@ -306,9 +306,9 @@ namespace USB2Cloud.AppUpdate
                         return false;
                 }
             }
-            catch (Exception exceptionMessage)
+            catch (Exception ex)
             {
-                exceptionMessage.ToString();
+                ex.ToString();
                 return false;
             }
             return true;
@@ -510,11 +510,11 @@ namespace USB2Cloud.AppUpdate
                     }
                 case AppUpdateManager.RemoveBeforeUpdating.FormatDrive:
                     {
-                        string drivelNameString = GetDriveNameFromDriveRootPath(driveRootPath);
-                        if (String.IsNullOrWhiteSpace(drivelNameString))
+                        string driveName = GetDriveNameFromDriveRootPath(driveRootPath);
+                        if (String.IsNullOrWhiteSpace(driveName))
                             return false;
 
-                        DriveInfo driveInfo = new DriveInfo(drivelNameString);
+                        DriveInfo driveInfo = new DriveInfo(driveName);
 
                         bool bFormatSuccess = false;
 
@@ -547,7 +547,7 @@ namespace USB2Cloud.AppUpdate
                         {
                             try
                             {
-                                Directory.CreateDirectory(Path.Combine(driveRootPath, "BIN"));
+                                Directory.CreateDirectory(Path.Combine(driveRootPath, BIN_Folder));
                                 File.Copy(Path.Combine(Path.GetTempPath(), "config.txt"), configTxtPath, true);
                                 File.Delete(Path.Combine(Path.GetTempPath(), "config.txt"));
                             }
@@ -577,9 +577,9 @@ namespace USB2Cloud.AppUpdate
                     di.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
                 }
             }
-            catch (Exception exceptionMessage)
+            catch (Exception ex)
             {
-                exceptionMessage.ToString();
+                ex.ToString();
             }
         }
 
@@ -596,15 +596,14 @@ namespace USB2Cloud.AppUpdate
 
         static bool RemoveInstallationFile(string installationFilePath)
         {
-            string installationFileFolder = installationFilePath;
             try
             {
-                if (File.Exists(installationFileFolder))
-                    File.Delete(installationFileFolder);
+                if (File.Exists(installationFilePath))
+                    File.Delete(installationFilePath);
             }
-            catch (IOException exceptionMessage)
+            catch (IOException ex)
             {
-                exceptionMessage.ToString();
+                ex.ToString();
                 return false;
             }
             return true;

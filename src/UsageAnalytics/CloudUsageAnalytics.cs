@@ -41,8 +41,7 @@ namespace USB2Cloud.UsageAnalytics
                 // Recomputed on every read. If the root already ends in a separator, e.g. "E:\",
                 // the concatenation gives "E:\\BIN\..." and the Replace collapses it to
                 // "E:\BIN\AlreadyReportedCloudUsages.dat".
-                string alreadyReportedCloudUsagesFilePath = (driveRootPath + @"\BIN" + @"\" + AlreadyReportedCloudUsagesFileName).Replace(@"\\", @"\");
-                return alreadyReportedCloudUsagesFilePath;
+                return (driveRootPath + @"\BIN" + @"\" + AlreadyReportedCloudUsagesFileName).Replace(@"\\", @"\");
             }
         }
 
@@ -117,8 +116,8 @@ namespace USB2Cloud.UsageAnalytics
                 return result;
             }
 
-            var alreadyReportedCloudTypersStrings = File.ReadAllLines(AlreadyReportedCloudUsagesFilePath);
-            foreach (var cloudTypeStr in alreadyReportedCloudTypersStrings)
+            var alreadyReportedCloudTypeStrings = File.ReadAllLines(AlreadyReportedCloudUsagesFilePath);
+            foreach (var cloudTypeStr in alreadyReportedCloudTypeStrings)
             {
                 if (string.IsNullOrWhiteSpace(cloudTypeStr))
                 {
