@@ -31,7 +31,7 @@ namespace USB2Cloud.BLTypes
         /// </summary>
         public override string ToString()
         {
-            return string.Format("{0} free of {1}", (QuotaBytesTotal - QuotaBytesUsed).ToSpaceDisplayString(), (QuotaBytesTotal).ToSpaceDisplayString());
+            return string.Format("{0} free of {1}", (QuotaBytesTotal - QuotaBytesUsed).ToSpaceDisplayString(), QuotaBytesTotal.ToSpaceDisplayString());
         }
     }
 

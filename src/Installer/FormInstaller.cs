@@ -165,7 +165,7 @@ namespace USB2Cloud.Installer
             if (IsDriveLetterPreset)
             {
                 RunNetApp(PresetDriveName);
-            };
+            }
         }
 
         public CultureInfo LanguageCultureInfo => System.Globalization.CultureInfo.CurrentCulture;
@@ -327,9 +327,8 @@ namespace USB2Cloud.Installer
         private void RunInstall(string driveName)
         {
             _driveRootPath = IOUtils.FromDriveNameToDriveRootPath(driveName);
-            var driveRootPath = _driveRootPath;
             _appUpdateManager
-                .CallUpdateAsync(driveRootPath, true, AppUpdateManager.InstallationType.FullWoDotNet,
+                .CallUpdateAsync(_driveRootPath, true, AppUpdateManager.InstallationType.FullWoDotNet,
                                  LaunchingAction == InstallerLaunchingAction.AppUpdate ?
                                     AppUpdateManager.RemoveBeforeUpdating.OnlyNetAppFiles :
                                     LaunchingAction == InstallerLaunchingAction.DriveReset ?

@@ -58,8 +58,7 @@ namespace USB2Cloud.Utils.Web
         private static WebRequest CreateWebRequestToPostForm(string postUrl, string contentType, string userAgent, IEnumerable<KeyValuePair<string, string>> headers, Stream contentStream)
         {
             HttpWebRequest request = CreateWebRequestToPostFormStreamAvailable(postUrl, contentType, userAgent, headers);
-            long contentLength = contentStream.Length;
-            request.ContentLength = contentLength;
+            request.ContentLength = contentStream.Length;
             using (Stream requestStream = request.GetRequestStream())
             {
                 long totalLength;
@@ -96,8 +95,7 @@ namespace USB2Cloud.Utils.Web
                     offset += actuallyRead;
                     toRead -= actuallyRead;
                 }
-                int toWrite = willRead;
-                destStream.Write(buffer, 0, toWrite);
+                destStream.Write(buffer, 0, willRead);
                 destStream.Flush();
                 writed += willRead;
             }
@@ -149,10 +147,9 @@ namespace USB2Cloud.Utils.Web
                 }
                 isNotFirstElement = true;
 
-                var file = param.Value as FileParameter;
-                if (file != null)
+                var fileParameter = param.Value as FileParameter;
+                if (fileParameter != null)
                 {
-                    var fileParameter = file;
                     // The file name is inserted without quoting or escaping, a null FileName
                     // leaves the attribute empty, and ContentType falls back to
                     // application/octet-stream.
@@ -226,10 +223,9 @@ namespace USB2Cloud.Utils.Web
                 }
                 isNotFirstElement = true;
 
-                var file = param.Value as FileParameter;
-                if (file != null)
+                var fileParameter = param.Value as FileParameter;
+                if (fileParameter != null)
                 {
-                    var fileParameter = file;
                     string formdataTemplate = string.Format("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; filename=\"{2}\";\r\nContent-Type: {3}"
                                                             + "\r\n\r\n",
                         boundary,

@@ -34,28 +34,30 @@ namespace USB2Cloud.Utils.Web
                 // Status distinguishes failures with no server reply, such as name resolution or
                 // connect errors, from protocol errors. Response is set only when the server did
                 // answer, for example with an HTTP error status.
-                if (ex is WebException)
+                var webException = ex as WebException;
+                if (webException != null)
                 {
-                    LogManager.Logger.Log(string.Format("Status = {0}", (ex as WebException).Status));
-                    if ((ex as WebException).Response != null)
+                    LogManager.Logger.Log(string.Format("Status = {0}", webException.Status));
+                    if (webException.Response != null)
                     {
-                        LogManager.Logger.Log(string.Format("Response.ContentLength = {0}", (ex as WebException).Response.ContentLength));
-                        LogManager.Logger.Log(string.Format("Response.ContentType = {0}", (ex as WebException).Response.ContentType));
-                        LogManager.Logger.Log(string.Format("Response.IsFromCache = {0}", (ex as WebException).Response.IsFromCache));
-                        LogManager.Logger.Log(string.Format("Response.IsMutuallyAuthenticated = {0}", (ex as WebException).Response.IsMutuallyAuthenticated));
-                        LogManager.Logger.Log(string.Format("Response.ResponseUri = {0}", (ex as WebException).Response.ResponseUri));
+                        LogManager.Logger.Log(string.Format("Response.ContentLength = {0}", webException.Response.ContentLength));
+                        LogManager.Logger.Log(string.Format("Response.ContentType = {0}", webException.Response.ContentType));
+                        LogManager.Logger.Log(string.Format("Response.IsFromCache = {0}", webException.Response.IsFromCache));
+                        LogManager.Logger.Log(string.Format("Response.IsMutuallyAuthenticated = {0}", webException.Response.IsMutuallyAuthenticated));
+                        LogManager.Logger.Log(string.Format("Response.ResponseUri = {0}", webException.Response.ResponseUri));
                         // HTTP-specific fields such as StatusCode and Server are logged only when
                         // the response is an HttpWebResponse.
-                        if ((ex as WebException).Response is HttpWebResponse)
+                        var httpResponse = webException.Response as HttpWebResponse;
+                        if (httpResponse != null)
                         {
-                            LogManager.Logger.Log(string.Format("Response.StatusCode = {0}", ((ex as WebException).Response as HttpWebResponse).StatusCode));
-                            LogManager.Logger.Log(string.Format("Response.StatusDescription = {0}", ((ex as WebException).Response as HttpWebResponse).StatusDescription));
-                            LogManager.Logger.Log(string.Format("Response.LastModified = {0}", ((ex as WebException).Response as HttpWebResponse).LastModified));
-                            LogManager.Logger.Log(string.Format("Response.Method = {0}", ((ex as WebException).Response as HttpWebResponse).Method));
-                            LogManager.Logger.Log(string.Format("Response.ProtocolVersion = {0}", ((ex as WebException).Response as HttpWebResponse).ProtocolVersion));
-                            LogManager.Logger.Log(string.Format("Response.Server = {0}", ((ex as WebException).Response as HttpWebResponse).Server));
+                            LogManager.Logger.Log(string.Format("Response.StatusCode = {0}", httpResponse.StatusCode));
+                            LogManager.Logger.Log(string.Format("Response.StatusDescription = {0}", httpResponse.StatusDescription));
+                            LogManager.Logger.Log(string.Format("Response.LastModified = {0}", httpResponse.LastModified));
+                            LogManager.Logger.Log(string.Format("Response.Method = {0}", httpResponse.Method));
+                            LogManager.Logger.Log(string.Format("Response.ProtocolVersion = {0}", httpResponse.ProtocolVersion));
+                            LogManager.Logger.Log(string.Format("Response.Server = {0}", httpResponse.Server));
                         }
-                        (ex as WebException).Response.Close(); // frees the connection the answer came on
+                        webException.Response.Close(); // frees the connection the answer came on
                     }
                 }
                 return false;
